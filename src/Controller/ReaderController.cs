@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Text;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -296,6 +297,30 @@ namespace AlnoLor.Controller {
 			}
 
 			return result;
+		}
+		// --------------------------------------------------------------------------------
+		public static Dictionary<string, string> GetCamposFromFDF(String fdfFile) {
+			// Each "/T (nombre) /V (valor)" pair, read as GetPDFFromFDF reads the file.
+			Dictionary<string, string> campos = new Dictionary<string, string>();
+			String data = Regex.Unescape(File.ReadAllText(fdfFile, Encoding.Default));
+			foreach (Match campo in Regex.Matches(data, @"/T\s*\(([^)]*)\)\s*/V\s*\(([^)]*)\)")) {
+				campos[campo.Groups[1].Value] = campo.Groups[2].Value;
+			}
+
+			return campos;
+		}
+		// --------------------------------------------------------------------------------
+		public static Dictionary<string, string> GetCamposFromXFDF(String xfdfFile) {
+			Dictionary<string, string> campos = new Dictionary<string, string>();
+			XmlDocument m_doc = new XmlDocument();
+			m_doc.XmlResolver = null;
+			m_doc.Load(xfdfFile);
+
+			foreach (XmlElement campo in m_doc.GetElementsByTagName("field")) {
+				campos[campo.GetAttribute("name")] = campo.InnerText;
+			}
+
+			return campos;
 		}
 		// --------------------------------------------------------------------------------
 		public static void CheckComponentsInstalled() {
