@@ -74,7 +74,9 @@ namespace AlnoLor {
 		}
 		// --------------------------------------------------------------------------------
 		private void Mostrar(string path) {
-			_visor.Document = AbrirDocumento(path, out _pathPDFActual);
+			string pathPDF;
+			_visor.Document = AbrirDocumento(path, out pathPDF);
+			_pathPDFActual = pathPDF;
 			Text = "AlnoLor - " + Path.GetFileName(_pathPDFActual);
 			IrAPrimeraPagina();
 		}
