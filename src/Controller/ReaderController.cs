@@ -248,8 +248,10 @@ namespace AlnoLor.Controller {
 		public static string GetPDFFromFDF(String fdfFile) {
 			// Read with the system ANSI code page, and C-style escapes are undone before
 			// searching.
-			StreamReader m_reader = new StreamReader(fdfFile, Encoding.Default);
-			String data = Regex.Unescape(m_reader.ReadToEnd());
+			String data;
+			using (StreamReader m_reader = new StreamReader(fdfFile, Encoding.Default)) {
+				data = Regex.Unescape(m_reader.ReadToEnd());
+			}
 
 			String file = String.Empty;
 
@@ -289,7 +291,9 @@ namespace AlnoLor.Controller {
 			// With no resolver, external DTDs and entities are not fetched.
 			m_doc.XmlResolver = null;
 
-			m_doc.Load(new StreamReader(xfdfFile));
+			using (StreamReader m_reader = new StreamReader(xfdfFile)) {
+				m_doc.Load(m_reader);
+			}
 
 			if (m_doc.GetElementsByTagName("f").Count > 0) {
 				// Uses the first f element only; a missing href attribute throws.
