@@ -19,6 +19,9 @@ namespace AlnoLor.View {
 		void CargarFDF(string pathFDF);
 		void CargarXFDF(string pathXFDF);
 		// Refresco de opciones
+		/// <summary>
+		/// Called after any user action that may change which commands are available.
+		/// </summary>
 		void RefrescarOpcionesDisponibles();
 		// Impresion
 		void Imprimir(bool mostrarConfiguracion);
@@ -32,9 +35,6 @@ namespace AlnoLor.View {
 		/// The page number is one-based; the controller only passes values greater than zero.
 		/// </summary>
 		void IrAPagina(int numeroPagina);
-		/// <summary>
-		/// Called after any user action that may change which commands are available.
-		/// </summary>
 		void AjustarAPagina();
 		void AjustarAAncho();
 		void AjustarAAlto();
