@@ -135,8 +135,8 @@ namespace AlnoLor.Controller {
 				GetPrivateProfileString("Configuration", "Ubiquity", "", valor, 10, ficheroConfiguracion);
 				string stringValue = valor.ToString().Trim();
 				try {
-					int a;
-					result = !String.IsNullOrEmpty(stringValue) && Int32.TryParse(stringValue, out a) && a != 0;
+					int numero;
+					result = !String.IsNullOrEmpty(stringValue) && Int32.TryParse(stringValue, out numero) && numero != 0;
 				} catch { }
 			}
 
@@ -249,8 +249,8 @@ namespace AlnoLor.Controller {
 			// Read with the system ANSI code page, and C-style escapes are undone before
 			// searching.
 			String data;
-			using (StreamReader m_reader = new StreamReader(fdfFile, Encoding.Default)) {
-				data = Regex.Unescape(m_reader.ReadToEnd());
+			using (StreamReader reader = new StreamReader(fdfFile, Encoding.Default)) {
+				data = Regex.Unescape(reader.ReadToEnd());
 			}
 
 			String file = String.Empty;
@@ -258,22 +258,22 @@ namespace AlnoLor.Controller {
 			// Returns an empty string when the file has no "/F(" entry.
 			if (data.Contains("/F(")) {
 				int index = data.IndexOf("/F(") + "/F(".Length;
-				int cntPar1 = 1;
-				int cntPar2 = 0;
+				int abiertos = 1;
+				int cerrados = 0;
 				// Nested parentheses are counted so that "/F(a(b).pdf)" yields "a(b).pdf"; the
 				// closing parenthesis that balances the count is dropped. An unbalanced string
 				// runs past the end and throws.
-				while (cntPar1 != cntPar2) {
+				while (abiertos != cerrados) {
 					char c = data.Substring(index, 1)[0];
 					if (c == '(') {
-						cntPar1++;
+						abiertos++;
 					} else {
 						if (c == ')') {
-							cntPar2++;
+							cerrados++;
 						}
 					}
 
-					if (!(c == ')' && cntPar1 == cntPar2)) {
+					if (!(c == ')' && abiertos == cerrados)) {
 						file += c;
 					}
 
@@ -287,17 +287,17 @@ namespace AlnoLor.Controller {
 		public static string GetPDFFromXFDF(String xfdfFile) {
 			string result = string.Empty;
 				
-			XmlDocument m_doc = new XmlDocument();
+			XmlDocument doc = new XmlDocument();
 			// With no resolver, external DTDs and entities are not fetched.
-			m_doc.XmlResolver = null;
+			doc.XmlResolver = null;
 
-			using (StreamReader m_reader = new StreamReader(xfdfFile)) {
-				m_doc.Load(m_reader);
+			using (StreamReader reader = new StreamReader(xfdfFile)) {
+				doc.Load(reader);
 			}
 
-			if (m_doc.GetElementsByTagName("f").Count > 0) {
+			if (doc.GetElementsByTagName("f").Count > 0) {
 				// Uses the first f element only; a missing href attribute throws.
-				result = m_doc.GetElementsByTagName("f")[0].Attributes["href"].Value;
+				result = doc.GetElementsByTagName("f")[0].Attributes["href"].Value;
 			}
 
 			return result;
@@ -316,11 +316,11 @@ namespace AlnoLor.Controller {
 		// --------------------------------------------------------------------------------
 		public static Dictionary<string, string> GetCamposFromXFDF(String xfdfFile) {
 			Dictionary<string, string> campos = new Dictionary<string, string>();
-			XmlDocument m_doc = new XmlDocument();
-			m_doc.XmlResolver = null;
-			m_doc.Load(xfdfFile);
+			XmlDocument doc = new XmlDocument();
+			doc.XmlResolver = null;
+			doc.Load(xfdfFile);
 
-			foreach (XmlElement campo in m_doc.GetElementsByTagName("field")) {
+			foreach (XmlElement campo in doc.GetElementsByTagName("field")) {
 				campos[campo.GetAttribute("name")] = campo.InnerText;
 			}
 
