@@ -330,7 +330,7 @@ namespace AlnoLor.Controller {
 		public static void CheckComponentsInstalled() {
 			// Creating the object loads the native library, so a missing runtime shows up here as
 			// an exception.
-			PDFCreator pdfCreator = new PDFCreator();
+			new PDFCreator();
 		}
 		// --------------------------------------------------------------------------------
 		public static void InstallVCRedist() {
