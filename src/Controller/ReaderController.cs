@@ -248,10 +248,7 @@ namespace AlnoLor.Controller {
 		public static string GetPDFFromFDF(String fdfFile) {
 			// Read with the system ANSI code page, and C-style escapes are undone before
 			// searching.
-			String data;
-			using (StreamReader reader = new StreamReader(fdfFile, Encoding.Default)) {
-				data = Regex.Unescape(reader.ReadToEnd());
-			}
+			String data = Regex.Unescape(File.ReadAllText(fdfFile, Encoding.Default));
 
 			String file = String.Empty;
 
